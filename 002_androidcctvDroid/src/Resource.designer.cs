@@ -1,0 +1,10 @@
+namespace androidcctv.Droid {
+    
+    
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.106")]
+    public partial class Resource {
+        static Resource() {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}
