@@ -23,7 +23,7 @@ namespace androidcctv.Droid
 				// dropped on API 26 and above.
 				string channelId = "channel_id";
 				int notificationId = 0;
-				var context = Application.Context;
+				var context = Android.App.Application.Context;
 				var notificationManager = NotificationManagerCompat.From(context);
 
 				// Android 8.0 (API 레벨 26) 이상에서는 알림 채널을 생성해야 합니다.
