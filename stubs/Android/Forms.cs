@@ -67,6 +67,12 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Shows the application's main page, as the platform's renderer does.</summary>
         protected void LoadApplication(Application application)
         {
+            if (application.MainPage is Shell shell)
+            {
+                void Show() => ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+                shell.Navigated += (sender, e) => Show();
+                Show();
+            }
             ((IPageController)application.MainPage).SendAppearing();
         }
     }
@@ -109,7 +115,7 @@ namespace Xamarin.Forms.Platform.Android
         public Color GetNamedColor(string name) => Color.Default;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => null;
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
         public void StartTimer(TimeSpan interval, Func<bool> callback) =>
             Task.Run(async () => { do await Task.Delay(interval); while (await Device.InvokeOnMainThreadAsync(callback)); });

@@ -38,7 +38,7 @@ public static class Phone
     {
         targets.Clear();
         var shell = Shell.Current;
-        var page = shell.CurrentPage;
+        var page = shell.CurrentPage ?? ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
         var lines = new List<string> { $"== {page.GetType().Name} {page.Title} ==" };
         foreach (var item in page.ToolbarItems)
             lines.Add(Add("toolbar " + item.Text, item, () => ((IMenuItemController)item).Activate()));
