@@ -115,7 +115,7 @@ namespace Xamarin.Forms.Platform.Android
         public Color GetNamedColor(string name) => Color.Default;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => null;
+        public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage();
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
         public void StartTimer(TimeSpan interval, Func<bool> callback) =>
             Task.Run(async () => { do await Task.Delay(interval); while (await Device.InvokeOnMainThreadAsync(callback)); });
@@ -123,5 +123,17 @@ namespace Xamarin.Forms.Platform.Android
         public void QuitApplication() => System.Environment.Exit(0);
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>The app's image cache: a folder of the app's files.</summary>
+    class IsolatedStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTime(Full(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 }
