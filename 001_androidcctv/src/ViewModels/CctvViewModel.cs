@@ -255,7 +255,8 @@ namespace androidcctv.ViewModels
 
                             try
                             {
-                                ImageSource2 = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(receivedData2)));
+                                byte[] frame = Convert.FromBase64String(receivedData2);
+                                ImageSource2 = ImageSource.FromStream(() => new MemoryStream(frame));
                             }
                             catch(Exception e)
                             {
@@ -272,7 +273,8 @@ namespace androidcctv.ViewModels
                             await imagereceive(receivedData2);
                             try
                             {
-                                ImageSource3 = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(receivedData2)));
+                                byte[] frame = Convert.FromBase64String(receivedData2);
+                                ImageSource3 = ImageSource.FromStream(() => new MemoryStream(frame));
                             }
                             catch (Exception e)
                             {
@@ -289,7 +291,8 @@ namespace androidcctv.ViewModels
                             await imagereceive(receivedData2);
                             try
                             {
-                                ImageSource4 = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(receivedData2)));
+                                byte[] frame = Convert.FromBase64String(receivedData2);
+                                ImageSource4 = ImageSource.FromStream(() => new MemoryStream(frame));
                             }
                             catch (Exception e)
                             {
@@ -306,7 +309,8 @@ namespace androidcctv.ViewModels
                             await imagereceive(receivedData2);
                             try
                             {
-                                ImageSource5 = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(receivedData2)));
+                                byte[] frame = Convert.FromBase64String(receivedData2);
+                                ImageSource5 = ImageSource.FromStream(() => new MemoryStream(frame));
                             }
                             catch (Exception e)
                             {
