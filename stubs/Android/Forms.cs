@@ -73,6 +73,8 @@ namespace Xamarin.Forms.Platform.Android
                 shell.Navigated += (sender, e) => Show();
                 Show();
             }
+            // A renderer marks its page as shown; until then Xamarin.Forms holds back the page's alerts.
+            application.MainPage.IsPlatformEnabled = true;
             ((IPageController)application.MainPage).SendAppearing();
         }
     }

@@ -13,7 +13,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>The phone and the servers, started once: the app starts anew in each test, as MainActivity starts it.</summary>
-public class Jobs
+public partial class Jobs
 {
     public const string Email = "me@example.com";
     public static readonly string Frames = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/sample"));
@@ -38,13 +38,15 @@ public class Jobs
     public static Task Touch(string command) => Ui(() => Phone.Touch(command));
 
     /// <summary>Waits until the screen shows the text, and gives the screen.</summary>
-    public static async Task<string> WaitFor(string text, int seconds = 10)
+    public static Task<string> WaitFor(string text, int seconds = 10) => WaitFor(screen => screen.Contains(text), text, seconds);
+
+    public static async Task<string> WaitFor(Func<string, bool> shown, string what, int seconds = 10)
     {
         var screen = "";
         for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds; await Task.Delay(100))
-            if ((screen = await Ui(Phone.Screen)).Contains(text))
+            if (shown(screen = await Ui(Phone.Screen)))
                 return screen;
-        throw new Xunit.Sdk.XunitException($"no \"{text}\" on the screen:\n{screen}");
+        throw new Xunit.Sdk.XunitException($"no {what} on the screen:\n{screen}");
     }
 
     public static async Task Login(string email = Email)
