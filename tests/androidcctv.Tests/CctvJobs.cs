@@ -74,9 +74,8 @@ public partial class Jobs
     {
         await Connect();
         await Touch("tap Stop");
-        var screen = await WaitFor(shown => Regex.Matches(shown, "image: https://images.example/sample/007.jpg").Count == 4, "the sample picture", 15);
-        Assert.Contains("entry (ip): 127.0.0.1", screen);
-        Assert.Contains("entry (port): 9100", screen);
+        await WaitFor(shown => Regex.Matches(shown, "image: https://images.example/sample/007.jpg").Count == 4
+            && shown.Contains("entry (ip): 127.0.0.1") && shown.Contains("entry (port): 9100"), "the sample picture, ip and port", 15);
     }
 
     [Fact]
