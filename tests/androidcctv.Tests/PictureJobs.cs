@@ -7,11 +7,15 @@ using Xunit;
 
 public partial class Jobs
 {
-    static string Folder()
+    /// <summary>Saves two pictures in a folder and opens it on the saved pictures tab.</summary>
+    static async Task<string> OpenFolder()
     {
         var folder = Directory.CreateDirectory(Path.Combine(Cctv, "A20260101")).FullName;
         foreach (var name in new[] { "a10_00_00_1.jpg", "a10_00_01_2.jpg" })
             File.Copy(Path.Combine(Frames, "007.jpg"), Path.Combine(folder, name), true);
+        await WaitFor("== LoginPage");
+        await Touch("tab ListViewPage1");
+        await Touch("tap A20260101");
         return folder;
     }
 
@@ -21,10 +25,7 @@ public partial class Jobs
     [Fact]
     public async Task SavedPicturesBrowseFoldersAndDelete()
     {
-        var folder = Folder();
-        await WaitFor("== LoginPage");
-        await Touch("tab ListViewPage1");
-        await Touch("tap A20260101");
+        var folder = await OpenFolder();
         var screen = await WaitFor("toolbar " + folder);
         Assert.Contains("label: a10_00_01_2.jpg", screen);
         await Delete(screen, "a10_00_00_1.jpg");
@@ -41,10 +42,7 @@ public partial class Jobs
     [Fact]
     public async Task TappingAPictureShowsItUntilGoBack()
     {
-        var folder = Folder();
-        await WaitFor("== LoginPage");
-        await Touch("tab ListViewPage1");
-        await Touch("tap A20260101");
+        var folder = await OpenFolder();
         await WaitFor("label: a10_00_01_2.jpg");
         await Touch("tap a10_00_01_2.jpg");
         var screen = await WaitFor("== ViewDetailPage");
