@@ -29,7 +29,7 @@ public partial class Jobs
         var screen = await WaitFor("toolbar " + folder);
         Assert.Contains("label: a10_00_01_2.jpg", screen);
         await Delete(screen, "a10_00_00_1.jpg");
-        screen = await WaitFor(shown => !shown.Contains("a10_00_00_1.jpg"), "the list without the deleted file");
+        await WaitFor(shown => !shown.Contains("a10_00_00_1.jpg"), "the list without the deleted file");
         Assert.False(File.Exists(Path.Combine(folder, "a10_00_00_1.jpg")));
 
         await Touch("tap ../");
