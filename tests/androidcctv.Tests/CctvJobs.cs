@@ -2,11 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AndroidX.Core.App;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xunit;
 
 public partial class Jobs
@@ -47,12 +48,14 @@ public partial class Jobs
         await Touch("tap Connect");
         await WaitFor(shown => Pictures(shown) > 0, "a camera picture");
 
-        string alert = null;
-        MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, arguments) => alert = arguments.Title);
+        int seen = alerts.Count;
         await Touch("type 1 127.0.0.1");
         await Touch("type 2 1");
         await Touch("tap Connect");
-        Assert.Equal("Error", alert);
+        Assert.Equal("Error", await NextAlert(seen));
+        await Touch("type 2 abc");
+        await Touch("tap Connect");
+        Assert.Equal("Error", await NextAlert(seen + 1));
     }
 
     [Fact]
@@ -76,6 +79,21 @@ public partial class Jobs
         await Touch("tap Stop");
         await WaitFor(shown => Regex.Matches(shown, "image: https://images.example/sample/007.jpg").Count == 4
             && shown.Contains("entry (ip): 127.0.0.1") && shown.Contains("entry (port): 9100"), "the sample picture, ip and port", 15);
+
+        // A PC server that closes the connection and is gone: streaming ends, the reconnect is refused.
+        var server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        var port = ((IPEndPoint)server.LocalEndpoint).Port.ToString();
+        await Ui(() => Application.Current.Properties["port"] = port);
+        await Touch("type 2 " + port);
+        int seen = alerts.Count;
+        await Touch("tap Connect");
+        var closed = await server.AcceptTcpClientAsync();
+        server.Stop();
+        closed.Close();
+        await WaitFor(shown => Regex.Matches(shown, "image: https://images.example/sample/007.jpg").Count == 4
+            && shown.Contains("entry (ip): 127.0.0.1") && shown.Contains("entry (port): " + port), "the sample picture after the server went");
+        Assert.Equal("Error", await NextAlert(seen));
     }
 
     [Fact]
@@ -83,6 +101,11 @@ public partial class Jobs
     {
         await Login();
         await WaitFor("== CctvPage");
+        await Offline(async seen =>
+        {
+            await Touch("tap Test Notification");
+            Assert.Equal("Error", await NextAlert(seen));
+        });
         await Touch("tap Test Notification");
         for (int i = 0; i < 50 && !NotificationManagerCompat.Posted.Any(n => n.Title == "Notification Title Test"); i++)
             await Task.Delay(100);

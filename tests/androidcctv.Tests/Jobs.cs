@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AndroidX.Core.App;
 using androidcctv.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,11 +23,13 @@ public partial class Jobs
     public static readonly string Frames = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/sample"));
     static readonly string device = Directory.CreateTempSubdirectory("device").FullName;
     public static readonly string Cctv = Path.Combine(device, "storage", "Download", "cctv");
+    static readonly List<string> alerts = new List<string>();
 
     static Jobs()
     {
         Environment.SetEnvironmentVariable("DEVICE_FOLDER", device);
         Servers.Start(new[] { Email, "9100", Frames, "http://www.vendor.example/cctv-https://images.example/sample/007.jpg" });
+        MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Jobs), Page.AlertSignalName, (page, alert) => alerts.Add(alert.Title));
     }
 
     public Jobs()
@@ -47,6 +53,23 @@ public partial class Jobs
             if (shown(screen = await Ui(Phone.Screen)))
                 return screen;
         throw new Xunit.Sdk.XunitException($"no {what} on the screen:\n{screen}");
+    }
+
+    /// <summary>Waits for an alert after the first <paramref name="seen"/>, and gives its title.</summary>
+    public static async Task<string> NextAlert(int seen)
+    {
+        for (int i = 0; i < 100 && alerts.Count <= seen; i++)
+            await Task.Delay(100);
+        return alerts.Count > seen ? alerts[seen] : "no alert";
+    }
+
+    /// <summary>Takes the steps with every web request failing, as with no network.</summary>
+    public static async Task Offline(Func<int, Task> steps)
+    {
+        var (web, http) = (WebRequest.DefaultWebProxy, HttpClient.DefaultProxy);
+        WebRequest.DefaultWebProxy = HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
+        try { await steps(alerts.Count); }
+        finally { (WebRequest.DefaultWebProxy, HttpClient.DefaultProxy) = (web, http); }
     }
 
     public static async Task Login(string email = Email)
@@ -78,6 +101,8 @@ public partial class Jobs
         await Touch("tap image button");
         await Task.Delay(300);
         Assert.Equal(opened, Browser.Opened.Count);
+
+        await Offline(async seen => Assert.Null((await Ui(() => new LoginPage())).images));
     }
 
     [Fact]
@@ -85,6 +110,11 @@ public partial class Jobs
     {
         await Login("nobody@example.com");
         await WaitFor("entry (email address): Cant LogIn Run Server with your email.");
+        await Offline(async seen =>
+        {
+            await Login();
+            Assert.Equal("Error", await NextAlert(seen));
+        });
 
         await Login();
         var screen = await WaitFor("== CctvPage");

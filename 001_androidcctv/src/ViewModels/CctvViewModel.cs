@@ -161,12 +161,19 @@ namespace androidcctv.ViewModels
         private async void OnNotClicked(object obj)
         {
             string imageUrl = "https://images.example/sample/007.jpg"; // 이미지 URL을 입력하세요
-            MemoryStream imageStream = await DownloadImage(imageUrl);
-            await DependencyService.Get<INotificationService>().ShowNotification(
-                    "Notification Title Test",
-                    "Notification Message Test",
-                    imageStream
-                );
+            try
+            {
+                MemoryStream imageStream = await DownloadImage(imageUrl);
+                await DependencyService.Get<INotificationService>().ShowNotification(
+                        "Notification Title Test",
+                        "Notification Message Test",
+                        imageStream
+                    );
+            }
+            catch (Exception e)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
+            }
         }
 
         private void OnTxtClicked(object obj)
@@ -183,7 +190,6 @@ namespace androidcctv.ViewModels
         bool TCPconnect()
         {
             String ip = IpAddress;
-            int port = int.Parse(Portnumber);
             var current = Connectivity.NetworkAccess;
             if (current == NetworkAccess.Internet)
             {
@@ -193,13 +199,13 @@ namespace androidcctv.ViewModels
                     {
                         try
                         {
-                            client = new TcpClient(ip, port);
+                            client = new TcpClient(ip, int.Parse(Portnumber));
 
                             Task.Run(() => Streaming());
                         }
                         catch (Exception e)
                         {
-                            Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
+                            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK"));
                             return false;
                         }
                     }
@@ -329,7 +335,7 @@ namespace androidcctv.ViewModels
                         }
                     }
                     IpAddress = receivedData2.Length.ToString();
-                    if (CctvConnectBool) CctvConnectBool = Convert.ToBoolean(Application.Current.Properties["CctvConnectBool"].ToString());
+                    if (CctvConnectBool && bytesRead > 0) CctvConnectBool = Convert.ToBoolean(Application.Current.Properties["CctvConnectBool"].ToString());
                     else break;
                 }
                 nwStream.Dispose();
@@ -344,6 +350,8 @@ namespace androidcctv.ViewModels
             }
             catch (Exception e)
             {
+                client.Dispose();
+                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK"));
             }
         }
         private async Task imagereceive(String receivedData2)

@@ -55,10 +55,23 @@ namespace androidcctv.ViewModels
         private async void OnLoginClicked(object obj)
         {
             var wc = new WebClient();
-            var result = wc.DownloadString("http://cctv-relay.example/ip/index.php?email=" +
+            string result;
+            try
+            {
+                result = await wc.DownloadStringTaskAsync("http://cctv-relay.example/ip/index.php?email=" +
                                        Uri.EscapeDataString(emailAddress ?? "") + "&side=client");
+            }
+            catch (WebException e)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
+                return;
+            }
+            finally
+            {
+                wc.Dispose();
+            }
 
-            if (result.IndexOf(":") > 0)
+            if (result.IndexOf(":") > 0 && result.Split(':').Length > 2)
             {
                 emailAddress = result.Split(':')[0].Split('<')[0].Trim();
                 var ip = result.Split(':')[1].Split('<')[0].Trim();

@@ -25,9 +25,16 @@ namespace androidcctv.Views
                 Url = "http://www.vendor.example/ip/ads",
             };
             WebClient wc = new WebClient();
-            // This blocks the constructor until the download finishes, and a network failure
-            // throws here.
-            string page = wc.DownloadString("http://vendor.example/ip/ads");
+            // This blocks the constructor until the download finishes; a network failure leaves
+            // the banner empty.
+            string page = "";
+            try
+            {
+                page = wc.DownloadString("http://vendor.example/ip/ads");
+            }
+            catch (WebException)
+            {
+            }
             
             // The ad page is split on the first '-': the part before it is the click-through link,
             // the part after it is the banner image URL, each cut at the first '<' to drop markup.
