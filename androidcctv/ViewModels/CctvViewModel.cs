@@ -14,8 +14,8 @@ namespace androidcctv.ViewModels
     public class CctvViewModel : BaseViewModel
     {
         public Command CctvCommand { get; }
-        public Command txtCommand { get; }
-        public Command NotCommand { get; }
+        public Command StopCommand { get; }
+        public Command NotificationCommand { get; }
         public Command CloseCommand { get; }
         public int cnt;
 
@@ -121,8 +121,8 @@ namespace androidcctv.ViewModels
         public CctvViewModel()
         {
             CctvCommand = new Command(OnCctvClicked);
-            txtCommand = new Command(OnTxtClicked);
-            NotCommand = new Command(OnNotClicked);
+            StopCommand = new Command(OnStopClicked);
+            NotificationCommand = new Command(OnNotificationClicked);
             CloseCommand = new Command(OnCloseClicked);
             wifichecked = true;
             if (Application.Current.Properties.ContainsKey("email"))
@@ -158,7 +158,7 @@ namespace androidcctv.ViewModels
         }
 
 
-        private async void OnNotClicked(object obj)
+        private async void OnNotificationClicked(object obj)
         {
             string imageUrl = "https://images.example/sample/007.jpg"; // 이미지 URL을 입력하세요
             try
@@ -176,7 +176,7 @@ namespace androidcctv.ViewModels
             }
         }
 
-        private void OnTxtClicked(object obj)
+        private void OnStopClicked(object obj)
         {
             Application.Current.Properties["CctvConnectBool"] = "false";
         }
