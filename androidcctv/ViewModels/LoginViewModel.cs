@@ -82,11 +82,10 @@ namespace androidcctv.ViewModels
                 Application.Current.Properties["ip"] = ip;
                 Application.Current.Properties["port"] = Port;
 
-                var id = emailAddress;
                 // Get the file path for the JSON file in the app's local storage
                 string filePath = Path.Combine(FileSystem.AppDataDirectory, "data001.json");
                 // Write the JSON data to the file
-                File.WriteAllText(filePath, JsonConvert.SerializeObject(id));
+                File.WriteAllText(filePath, JsonConvert.SerializeObject(emailAddress));
 
                 LoginButtonText = "Loged in";
                 await Shell.Current.GoToAsync("//CctvPage");

@@ -115,11 +115,9 @@ namespace androidcctv.Views
             {
                 foreach (var dfile in directoryfiles)
                 {
-                    // Splits on '/' only, matching Android paths; "/a/b/cam1" gives "cam1".
-                    var tf = dfile.Split('/');
-                    var tfd = tf.Last().Trim();
-                    // An empty ImagePath marks a folder row and shows no preview.
-                    Items.Add(new ListItemModel { ItemText = tfd, ImagePath = "" });
+                    // Splits on '/' only, matching Android paths; "/a/b/cam1" gives "cam1". An empty
+                    // ImagePath marks a folder row and shows no preview.
+                    Items.Add(new ListItemModel { ItemText = dfile.Split('/').Last().Trim(), ImagePath = "" });
                 }
             }
             else
@@ -135,9 +133,7 @@ namespace androidcctv.Views
             {
                 foreach (var file in picturefiles)
                 {
-                    var tf = file.Split('/');
-                    var tfd = tf.Last().Trim();
-                    Items.Add(new ListItemModel { ItemText = tfd, ImagePath = file });
+                    Items.Add(new ListItemModel { ItemText = file.Split('/').Last().Trim(), ImagePath = file });
                 }
             }
             else
@@ -159,15 +155,13 @@ namespace androidcctv.Views
             {
                 if (Directory.Exists(Path.Combine(folderpath, selected)))
                 {
-                    string ttt = Path.Combine(folderpath, selected);
                     // Recursive delete removes the folder and everything under it.
-                    Directory.Delete(ttt, true);
+                    Directory.Delete(Path.Combine(folderpath, selected), true);
                 }
                 else
                 {
-                    string ttt = Path.Combine(folderpath, selected);
                     // Any name that is not an existing folder is deleted as a file.
-                    File.Delete(ttt);
+                    File.Delete(Path.Combine(folderpath, selected));
                 }
             }
 
@@ -179,9 +173,7 @@ namespace androidcctv.Views
             {            
               foreach (var dfile in directoryfiles)
               {
-                  var tf = dfile.Split('/');
-                  var tfd = tf.Last().Trim();
-                   Items.Add(new ListItemModel { ItemText = tfd, ImagePath = "" });
+                   Items.Add(new ListItemModel { ItemText = dfile.Split('/').Last().Trim(), ImagePath = "" });
               }
             }
             else
@@ -196,9 +188,7 @@ namespace androidcctv.Views
             {
                 foreach (var file in picturefiles)
                 {
-                    var tf = file.Split('/');
-                    var tfd = tf.Last().Trim();
-                    Items.Add(new ListItemModel { ItemText = tfd, ImagePath = file });
+                    Items.Add(new ListItemModel { ItemText = file.Split('/').Last().Trim(), ImagePath = file });
                 }
             }
             else
@@ -223,7 +213,6 @@ namespace androidcctv.Views
             }
 
             var selectedText = selectedItem.ItemText;
-            var selectedImagePath = selectedItem.ImagePath;
 
             // Rebuilt from the current folder and the displayed name, not from ImagePath, so
             // folder rows work as well.
@@ -238,7 +227,7 @@ namespace androidcctv.Views
             {
                 // The detail page reads the picture path from this property.
                 Application.Current.Properties["ImagePath"] = imagePath;
-                await Shell.Current.GoToAsync($"ViewDetailPage");
+                await Shell.Current.GoToAsync("ViewDetailPage");
             }
             else
             {

@@ -53,7 +53,6 @@ namespace androidcctv.Views
             {
                 if (File.Exists(filepath))
                 {
-                    string f = Path.GetFileName(filepath);
                     Imagex.Source = ImageSource.FromFile(filepath);
                 }
                 else
