@@ -266,7 +266,7 @@ namespace androidcctv.ViewModels
                             }
                             catch(Exception e)
                             {
-                                Portnumber = e.Message.ToString();
+                                Portnumber = e.Message;
                             }
 
                             await Task.Delay(10);
@@ -284,7 +284,7 @@ namespace androidcctv.ViewModels
                             }
                             catch (Exception e)
                             {
-                                Portnumber = e.Message.ToString();
+                                Portnumber = e.Message;
                             }
 
                             await Task.Delay(10);
@@ -302,7 +302,7 @@ namespace androidcctv.ViewModels
                             }
                             catch (Exception e)
                             {
-                                Portnumber = e.Message.ToString();
+                                Portnumber = e.Message;
                             }
 
                             await Task.Delay(10);
@@ -320,7 +320,7 @@ namespace androidcctv.ViewModels
                             }
                             catch (Exception e)
                             {
-                                Portnumber = e.Message.ToString();
+                                Portnumber = e.Message;
                             }
 
                             await Task.Delay(10);
@@ -371,7 +371,7 @@ namespace androidcctv.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        Portnumber = ex.Message.ToString();
+                        Portnumber = ex.Message;
                     }
 
                     await Task.Delay(30);
@@ -385,7 +385,7 @@ namespace androidcctv.ViewModels
             }
             catch(Exception ex)
             {
-                Portnumber = ex.Message.ToString();
+                Portnumber = ex.Message;
             }
         }
         public interface INotificationService
