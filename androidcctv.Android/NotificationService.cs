@@ -27,7 +27,7 @@ namespace androidcctv.Droid
 				var notificationManager = NotificationManagerCompat.From(context);
 
 				// Android 8.0 (API 레벨 26) 이상에서는 알림 채널을 생성해야 합니다.
-				if ((int) Build.VERSION.SdkInt >= 26)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 				{
 					var channel =
 						new NotificationChannel(channelId, "Channel Name", NotificationImportance.Default);

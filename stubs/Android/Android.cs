@@ -14,7 +14,7 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    public enum BuildVersionCodes { Tiramisu = 33 }
+    public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
 
     public static class Build
     {
