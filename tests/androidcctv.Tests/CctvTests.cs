@@ -10,7 +10,7 @@ using AndroidX.Core.App;
 using Xamarin.Forms;
 using Xunit;
 
-public partial class Jobs
+public partial class AppTests
 {
     static int Pictures(string screen) => Regex.Matches(screen, "image: picture of").Count;
 

@@ -17,7 +17,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>The phone and the servers, started once: the app starts anew in each test, as MainActivity starts it.</summary>
-public partial class Jobs
+public partial class AppTests
 {
     public const string Email = "me@example.com";
     public static readonly string Frames = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/sample"));
@@ -25,14 +25,14 @@ public partial class Jobs
     public static readonly string Cctv = Path.Combine(device, "storage", "Download", "cctv");
     static readonly List<string> alerts = new List<string>();
 
-    static Jobs()
+    static AppTests()
     {
         Environment.SetEnvironmentVariable("DEVICE_FOLDER", device);
         Servers.Start(new[] { Email, "9100", Frames, "http://www.vendor.example/cctv-https://images.example/sample/007.jpg" });
-        MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Jobs), Page.AlertSignalName, (page, alert) => alerts.Add(alert.Title));
+        MessagingCenter.Subscribe<Page, AlertArguments>(typeof(AppTests), Page.AlertSignalName, (page, alert) => alerts.Add(alert.Title));
     }
 
-    public Jobs()
+    public AppTests()
     {
         Connectivity.ConnectionProfiles = new[] { ConnectionProfile.WiFi };
         File.Delete(Path.Combine(FileSystem.AppDataDirectory, "data001.json"));

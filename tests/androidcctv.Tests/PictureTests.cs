@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xunit;
 
-public partial class Jobs
+public partial class AppTests
 {
     /// <summary>Saves two pictures in a folder and opens it on the saved pictures tab.</summary>
     static async Task<string> OpenFolder()
